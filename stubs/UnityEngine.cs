@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine and Unity UI's Text: objects that register themselves as live,
-// components on game objects, frames and scene loads. Engine.RunFrame and SceneManager.LoadScene are the engine's
-// own part, called by the host; scenes unload nothing.
+// components on game objects, frames and scene loads. Engine.RunFrame and SceneManager.LoadScene
+// are the engine's own part, called by the host; scenes unload nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -75,7 +74,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
+        public static int RoundToInt(float f) => (int)Math.Round(f);
     }
 
     public class Font : Object

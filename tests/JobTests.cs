@@ -1,7 +1,5 @@
 using System.IO;
-using System.Linq;
 using GermanTranslation;
-using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
