@@ -63,9 +63,9 @@ namespace BepInEx.Configuration
             foreach (var raw in File.ReadAllLines(path))
             {
                 var line = raw.Trim();
+                int eq = line.IndexOf('=');
                 if (line.StartsWith("[") && line.EndsWith("]")) section = line.Substring(1, line.Length - 2).Trim();
-                else if (line.IndexOf('=') > 0 && !line.StartsWith("#"))
-                    values[section + "/" + line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                else if (eq > 0 && !line.StartsWith("#")) values[section + "/" + line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
             }
         }
 
