@@ -61,7 +61,7 @@ namespace GermanTranslation
             var star = typeName.IndexOf("d__*", StringComparison.Ordinal);
             if (star < 0)
                 return AccessTools.TypeByName(typeName);
-            var slash = typeName.IndexOf('/');
+            var slash = typeName.LastIndexOf('/', star);
             var owner = AccessTools.TypeByName(typeName.Substring(0, slash).Replace('/', '+'));
             // The prefix runs up to and including "d__". For "Ns.Owner/<Run>d__*" it is
             // "<Run>d__", so any "<Run>d__5" matches.

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.IO;
 using GermanTranslation;
+using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -152,7 +154,17 @@ public class JobTests
         Assert.Equal("Quote erreicht!", world.Hud.quotaText.text);
         quota.MoveNext();
         Assert.Equal("Neue Quote: 300", world.Hud.quotaText.text);
+
+        var file = Path.Combine(Game.Root, "code_nested.json");   // the owner is itself nested
+        File.WriteAllText(file, "{ \"JobTests/Hatch/<Close>d__*::MoveNext\": { \"Closing\": \"Schließt\" } }");
+        CodeStrings.Load(file);
+        CodeStrings.Patch(new Harmony("tests.nested"));
+        var close = new Hatch().Close();
+        close.MoveNext();
+        Assert.Equal("Schließt", close.Current);
     }
+
+    public class Hatch { public IEnumerator Close() { yield return "Closing"; } }
 
     [Fact]
     public void Sweeps_RunAtLoadAndAfterOneThreeAndTenSeconds()
