@@ -53,7 +53,7 @@ namespace GermanTranslation
         private static TMP_FontAsset FallbackFor(Font source, TMP_FontAsset like)
         {
             // Point size rounded and at least 8; for example 7.4 becomes 8.
-            var size = Mathf.Max(8, Mathf.RoundToInt((float)like.faceInfo.pointSize));
+            var size = Mathf.Max(8, Mathf.RoundToInt(like.faceInfo.pointSize));
             var padding = like.atlasPadding > 0 ? like.atlasPadding : 9;
             var mode = like.atlasRenderMode;
             // One fallback per combination of size, padding, render mode and material, so assets
