@@ -9,8 +9,7 @@ namespace GermanTranslation
     {
         public static void TerminalNodes()
         {
-            var nodes = UnityEngine.Resources.FindObjectsOfTypeAll<TerminalNode>();
-            foreach (var n in nodes)
+            foreach (var n in UnityEngine.Resources.FindObjectsOfTypeAll<TerminalNode>())
             {
                 var t = Translator.Translate(n.displayText);
                 // Written back only when Translate returned a different object, which avoids
@@ -25,7 +24,7 @@ namespace GermanTranslation
         }
 
         /// <summary>Text stored in asset fields that no scene object holds as text.</summary>
-        private static readonly (System.Type type, string[] fields)[] DataFields =
+        private static readonly (Type type, string[] fields)[] DataFields =
         {
             (typeof(SelectableLevel), new[] { "LevelDescription" }),
             (typeof(InteractTrigger), new[] { "hoverTip", "disabledHoverTip", "holdTip" }),
